@@ -1568,7 +1568,7 @@ namespace dorsato.ToolBox
         /// <param name="str">string to encode</param>
         /// <param name="isObjectValue">determines encoding for CDATA object values vs. attribute names</param>
         /// <returns>Encoded string</returns>
-        public static string XmlString(string str, bool isObjectValue)
+        public static string XmlString(string str, bool isObjectValue = false)
         {
             string encStr = "";
 

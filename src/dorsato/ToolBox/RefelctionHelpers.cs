@@ -50,7 +50,7 @@ namespace dorsato.ToolBox
 
         #region Types
 
-        public static Assembly GetAssemblyForType(Type type)
+        public static Assembly GetAssemblyForType(this Type type)
         {
             if (type == null)
                 return null;
