@@ -198,9 +198,11 @@ namespace dorsato.ToolBox
                     _exludedAssemblies.Any(a => a == asmName))
                     return true;
             }
-            // A force-included assembly skips the value-type, known-type and GAC checks, so its
-            // types are always expanded unless excluded above.
-            if (type != null && _forceIncludeSystemAssemblies.Any( i=> i == asmName))
+            // A force-included assembly, or a type whose full name starts with a force-included
+            // type name, skips the value-type, known-type and GAC checks, so it is always
+            // expanded unless excluded above.
+            if (type != null && (_forceIncludeSystemAssemblies.Any( i=> i == asmName) ||
+                                 _forceIncludeSystemTypes.Any(i => type.FullName.StartsWith(i))))
                     return false;
              
             if (type == null ||              
@@ -308,7 +310,7 @@ namespace dorsato.ToolBox
                     // children all named "Int32".
                     string bagName = subObj.GetType().Name;
 
-                    if (subObj is string)
+                    if (IsSystemType(subObj))
                         bag1.Add(new ObjProperty(bagName,subObj, false, this, false, nestLevel + 1));                        
                     else
                     {
@@ -318,9 +320,9 @@ namespace dorsato.ToolBox
                     }
                 }
 
-                // String elements are added while enumerating, composite elements only afterwards.
-                // The child order is therefore all strings first, then all other elements, not the
-                // source order.
+                // Flat elements (strings, numbers, dates ...) are added while enumerating, composite
+                // elements only afterwards. The child order is therefore all flat elements first,
+                // then all other elements, not the source order.
                 foreach (PropertyBag bag in subBags)
                 {
                     bag1.Add(new ObjProperty(bag.Name, bag, false, this, false, nestLevel + 1) );
