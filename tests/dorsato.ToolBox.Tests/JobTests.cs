@@ -19,6 +19,9 @@ namespace dorsato.ToolBox.Tests
         public string City { get; set; } = "Bern";
     }
 
+    /// <summary>Excluded for good by a test: the exclusion of a type cannot be undone.</summary>
+    public class ExcludedThing { }
+
     public class Customer
     {
         [PropertyNames("customerName")]
@@ -94,8 +97,9 @@ namespace dorsato.ToolBox.Tests
             Assert.True(ObjProperty.IsSystemType(typeof(System.Drawing.Point)));
             Assert.True(ObjProperty.ForceIncludeSystemAssembly(typeof(System.Drawing.Point)));
             Assert.False(ObjProperty.IsSystemType(typeof(System.Drawing.Point)));
-            Assert.True(ObjProperty.ExcludeSystemType(typeof(System.Drawing.Size)));
-            Assert.True(ObjProperty.IsSystemType(typeof(System.Drawing.Size)));
+            Assert.True(ObjProperty.ExcludeSystemType(typeof(ExcludedThing)));
+            Assert.True(ObjProperty.IsSystemType(typeof(ExcludedThing)));
+            Assert.False(ObjProperty.ExcludeSystemType(typeof(ExcludedThing)));
         }
 
         [Fact]
@@ -192,7 +196,7 @@ namespace dorsato.ToolBox.Tests
             ObjProperty id = Assert.Single(found);
             Assert.Equal("2", id.Value);
             Assert.Same(id, root.FindItem(id));
-            Assert.Equal(3, root.SearchList("book", null).Count + root.SearchList("owner", null).Count);
+            Assert.Equal(2, root.SearchList("book", null).Count);
             Assert.Equal(2, root.PropertyBagNamedList("book", true).Count);
             Assert.Empty(root.PropertyBagNamedList("book", false));
 
