@@ -84,7 +84,7 @@ namespace dorsato.ToolBox
         public void Add(string name, string attributeName, object value, bool allowDuplicateNamesArray,
                         ObjProperty parent, bool isAttribute = false, bool isReadOnly = false)
         {
-            Add(new ObjProperty(name, value, false, parent, isAttribute, 0, isReadOnly) { AttributeName = attributeName });
+            Add(name, attributeName, value, false, parent, isAttribute, 0, null, isReadOnly);
         }
 
         /// <summary>
