@@ -117,6 +117,10 @@ namespace dorsato.ToolBox.Tests
 
             PropertyBagContainer fromElement = PropertyBagContainer.ParseXml(XDocument.Parse(SampleXml).Root, true, null);
             Assert.Equal(container.XmlString, fromElement.XmlString);
+
+            XElement standalone = new XElement("r", new XAttribute("a", "1"), new XElement("b", "2"));
+            PropertyBagContainer fromStandalone = PropertyBagContainer.ParseXml(standalone, true, null);
+            Assert.Equal("1", fromStandalone.Bag["_docAttributes_"].Children["a"].Value);
         }
 
         [Fact]
@@ -130,6 +134,10 @@ namespace dorsato.ToolBox.Tests
             XElement element = container.ToXmlElement();
             Assert.Equal("Bern", element.Attribute("city").Value);
             Assert.Equal(2, element.Elements("book").Count());
+            Assert.Equal("x & <y>", ParseSample("<r a=\"x &amp; &lt;y&gt;\"><b>1</b></r>").ToXmlElement().Attribute("a").Value);
+            XElement unnamed = PropertyBagContainer.ParseObject(new Address(), null).ToXmlElement();
+            Assert.Equal("propertyNode", unnamed.Name.LocalName);
+            Assert.Equal("Bern", unnamed.Element("Address").Element("City").Value);
 
             ObjProperty property = new ObjProperty("my name", "a<b", "=", null);
             Assert.Equal("<my_x0020_name>a&lt;b</my_x0020_name>", property.ToXmlstring());

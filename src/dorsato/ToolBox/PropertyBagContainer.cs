@@ -396,8 +396,6 @@ namespace dorsato.ToolBox
             var nextNode = textNode == null ? null : textNode.NextNode;
             var textValue = textNode == null ? "" : textNode.Value;
 
-            if (textNode != null && !string.IsNullOrEmpty(textValue) && textNode.NodeType == System.Xml.XmlNodeType.CDATA)
-                textValue = "![CDATA[" + textValue + "]]";
             while (nextNode != null)
             {
                 string str = nextNode as System.Xml.Linq.XText == null ? null : (nextNode as System.Xml.Linq.XText).Value;
@@ -454,7 +452,7 @@ namespace dorsato.ToolBox
             if (attributesContainer.Bag.Count > 0)
             {
                 // Append attributes to current container
-                if (xnode == xnode.Document.Root)
+                if (xnode.Parent == null)
                 {
                     currentContainer.Bag.Add("_docAttributes_",
                                 null, attributesContainer.Bag, false, currentParent, true);
@@ -575,7 +573,7 @@ namespace dorsato.ToolBox
 
             string rawxml = "";
 
-            string hdr = "<" + Name;
+            string hdr = "<" + XmlName;
             rawxml += hdr;
             writer.Write(hdr);
 
@@ -583,7 +581,7 @@ namespace dorsato.ToolBox
             {
                 foreach (var p in attributesObj.Children)
                 {
-                    string val = p.Value == null ? "" : p.Value.ToString();
+                    string val = p.Value == null ? "" : ObjProperty.XmlString(p.Value.ToString(), true);
                     hdr = " " + p.Name + "=\"" + val + "\"";
                     rawxml += hdr;
                     writer.Write(hdr);
@@ -595,7 +593,7 @@ namespace dorsato.ToolBox
             writer.Write(hdr);
 
             hdr = _bag.ToXmlstring(false, 0, ommitNamespaces);
-            hdr += "</" + Name + ">";
+            hdr += "</" + XmlName + ">";
             writer.Write(hdr);
 
             // The writer must be flushed before rewinding; otherwise its buffered text never
