@@ -19,6 +19,8 @@ namespace dorsato.ToolBox.Tests
         public string City { get; set; } = "Bern";
     }
 
+    public enum Shade : byte { Light = 1, Dark = 2 }
+
     /// <summary>Excluded for good by a test: the exclusion of a type cannot be undone.</summary>
     public class ExcludedThing { }
 
@@ -62,6 +64,10 @@ namespace dorsato.ToolBox.Tests
             Assert.Null(root.Children["Secret"]);
             Assert.Null(root.Children["Code"]);
             Assert.Equal("Bern", root.Children["Home"].Children["City"].Value);
+
+            ObjProperty withNull = new ObjProperty("t", new List<string> { "a", null }, true, null, false, 0);
+            Assert.Equal(new object[] { "a", null }, withNull.Children.Select(c => c.Value));
+            Assert.Equal(new object[] { "a", null }, ObjProperty.Object2PropertyBag(new List<object> { "a", null }, "l", null, 0).Select(c => c.Value));
 
             ObjProperty.AccessPrivateMembers = true;
             try
@@ -249,6 +255,9 @@ namespace dorsato.ToolBox.Tests
             DateTime date = new DateTime(2026, 12, 14, 10, 30, 0);
             property.ValueAsDateTime = date;
             Assert.Equal(date, property.ValueAsDateTime);
+
+            Assert.Equal(2, new ObjProperty("s", Shade.Dark, "=", null).Value);
+            Assert.Equal(1, new ObjProperty("d", DayOfWeek.Monday, true, null, false, 8, false, typeof(DayOfWeek)).Value);
 
             ObjProperty parent = new ObjProperty("p", null, false) { IsReadOnly = true };
             Assert.True(new ObjProperty("c", parent, false).IsReadOnly);

@@ -50,7 +50,7 @@ namespace dorsato.ToolBox.Tests
         [Fact]
         public void OutputRules()
         {
-            Assert.Equal("<q>\"a<b\"</q>", new ObjProperty("q", "\"a<b\"", "=", null).ToXmlstring());
+            Assert.Equal("<q>&quot;a&lt;b&quot;</q>", new ObjProperty("q", "\"a<b\"", "=", null).ToXmlstring());
             Assert.Equal("<e/>", new ObjProperty("e", "", "=", null).ToXmlstring());
 
             ObjProperty prefixed = new ObjProperty("x:count", null, false) { Value = "1" };

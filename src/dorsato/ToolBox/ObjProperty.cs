@@ -225,8 +225,8 @@ namespace dorsato.ToolBox
             // this is an enumeration so it can have sub items
             // return false as it's not a system type - this will
             // force shredding into named properties
-            if( type is IEnumerable ||
-                (type.GenericTypeArguments != null))
+            if( typeof(IEnumerable).IsAssignableFrom(type) ||
+                type.GenericTypeArguments.Length > 0)
                 return false;
 
             // Types that are not in the known list but are loaded from the GAC are kept flat.
@@ -307,8 +307,8 @@ namespace dorsato.ToolBox
                 foreach (object subObj in enumObj)
                 {
                     // Each element is named by its runtime type name, so a list of ints gives
-                    // children all named "Int32".
-                    string bagName = subObj.GetType().Name;
+                    // children all named "Int32". A null element has no name and holds no value.
+                    string bagName = subObj?.GetType().Name;
 
                     if (IsSystemType(subObj))
                         bag1.Add(new ObjProperty(bagName,subObj, false, this, false, nestLevel + 1));                        
@@ -557,7 +557,7 @@ namespace dorsato.ToolBox
             get
             {
 	// Enum-ness is taken from either the stored value or the recorded source type. Either one
-	// makes the getter cast to Int32.
+	// makes the getter convert to Int32, a name stored as text (at the nest limit) included.
 	bool isEnum = ValueType == null? false:ValueType.IsEnumBased();
 	bool isSourceEnum = _sourceDataType == null? false : _sourceDataType.IsEnumBased();
 
@@ -571,7 +571,7 @@ namespace dorsato.ToolBox
 		                if( ! (isEnum || isSourceEnum) )
 			                return  _value;
 		                else
-			                return  (Int32) _value;
+			                return  Convert.ToInt32(_value is string ? Enum.Parse(_sourceDataType, (string)_value) : _value);
 
 	                }
 	                else
@@ -1377,12 +1377,12 @@ namespace dorsato.ToolBox
                 foreach (object subObj in enumObj) {
                     // Elements whose exact type is excluded are left out entirely rather than
                     // flattened.
-                    if (_exludedTypes.Any(i => i == subObj.GetType().FullName))
+                    if (_exludedTypes.Any(i => i == subObj?.GetType().FullName))
                         continue;
 
                     var subObjName = name;
                     bag.Add(subObjName, null,subObj, true,
-                            parent, false, nestLevel, subObj.GetType(), propIsReadOnly );
+                            parent, false, nestLevel, subObj?.GetType(), propIsReadOnly );
                 }
 
                 return bag;                
@@ -1583,13 +1583,8 @@ namespace dorsato.ToolBox
                 encStr = XmlConvert.EncodeName(str);
             else
             {
-                string trimStr = str.Trim();
-                // A value wrapped in double quotes is written unescaped.
-                bool isQuoted = trimStr.StartsWith("\"") && trimStr.EndsWith("\"");
-
-                // non-string objects have to be encoded for <,>, & and quotes 
-                if (!isQuoted)
-                    encStr = SecurityElement.Escape(str);
+                // all values have to be encoded for <,>, & and quotes, quoted ones too
+                encStr = SecurityElement.Escape(str);
             }
 
             return encStr;
