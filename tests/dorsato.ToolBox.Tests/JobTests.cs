@@ -351,6 +351,12 @@ namespace dorsato.ToolBox.Tests
             stream = new MemoryStream();
             new DataContractJsonSerializer(typeof(ServiceMessage)).WriteObject(stream, new ServiceMessage(null, false));
             Assert.Equal("{\"IsInError\":false,\"Message\":null}", Encoding.UTF8.GetString(stream.ToArray()));
+
+            ObjectStatus failed = new ObjectStatus(ObjectTaskStatus.inError);
+            failed.AddError("boom");
+            failed.AddWarning("slow");
+            status.CopyObjectStatus(failed);
+            Assert.Equal("boom\r\nslow\r\n", status.Message);
         }
 
         [Fact]

@@ -73,7 +73,7 @@ namespace dorsato.ToolBox
             string messages = "";
             foreach (StatusMessage message in status.MessageList)
             {
-                messages += message.ToString() + "\r\n";
+                messages += message.Message + "\r\n";
             }
             this.Message = messages;
 
