@@ -275,8 +275,6 @@ namespace dorsato.ToolBox
             if (obj == null)
                 return bag;
 
-            ObjProperty nullProperty = new ObjProperty();
-
             ParseObjectProperties(obj, bag, parent);
 
             return bag;
@@ -416,7 +414,7 @@ namespace dorsato.ToolBox
         /// </summary>
         static bool IsCancelled(System.Threading.CancellationToken? cancelToken)
         {
-            return cancelToken == null || cancelToken.Value == null
+            return cancelToken == null
                     ? false : cancelToken.Value.IsCancellationRequested;
 
         }
@@ -571,10 +569,7 @@ namespace dorsato.ToolBox
             var attributesObj = _bag["_docAttributes_"];
             System.Xml.Linq.XDocument doc;
 
-            string rawxml = "";
-
             string hdr = "<" + XmlName;
-            rawxml += hdr;
             writer.Write(hdr);
 
             if (attributesObj != null && attributesObj.Children != null)
@@ -583,13 +578,11 @@ namespace dorsato.ToolBox
                 {
                     string val = p.Value == null ? "" : ObjProperty.XmlString(p.Value.ToString(), true);
                     hdr = " " + p.Name + "=\"" + val + "\"";
-                    rawxml += hdr;
                     writer.Write(hdr);
                 }
             }
 
             hdr = ">";
-            rawxml += hdr;
             writer.Write(hdr);
 
             hdr = _bag.ToXmlstring(false, 0, ommitNamespaces);
