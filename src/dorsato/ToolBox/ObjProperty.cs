@@ -1175,7 +1175,7 @@ namespace dorsato.ToolBox
             {
 		        // Unnamed nodes show as "•". A root gives "\name", and a child gives for example
 		        // "\root\child".
-		        string nameStr = string.IsNullOrEmpty(_name)? "•" : _name;
+		        string nameStr = string.IsNullOrEmpty(_name)? _noNameSymbole : _name;
 
 		        if (_parent == null) {
 			        return @"\"  + nameStr;

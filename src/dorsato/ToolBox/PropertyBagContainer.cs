@@ -694,7 +694,7 @@ namespace dorsato.ToolBox
             {
                 // An empty or null bag name becomes "propertyNode" before it is passed to
                 // ObjProperty.XmlString. Requires a non-null bag.
-                string nodeName = string.IsNullOrEmpty(_bag.Name) ? "propertyNode" : _bag.Name;
+                string nodeName = string.IsNullOrEmpty(_bag.Name) ? ObjProperty._defaultPropertyNodeName : _bag.Name;
                 return ObjProperty.XmlString(nodeName);
             }
         }
