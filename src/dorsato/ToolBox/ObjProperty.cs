@@ -363,9 +363,6 @@ namespace dorsato.ToolBox
             if (other == null || other == this)
                 return;
 
-            if (other == null || other == this)
-                return;
-
             _name = other._name;
             _attributeName = other._attributeName;
             _assignOperator = other._assignOperator;
@@ -530,7 +527,7 @@ namespace dorsato.ToolBox
             set {
                 if(value == _attributeName)
                     return;
-                _attributeName = value == null? null : value;
+                _attributeName = value;
                 NotifyPropertyChanged(()=> AttributeName);
             }
         }
@@ -884,8 +881,7 @@ namespace dorsato.ToolBox
                     return date;
                 }
                 catch (Exception) {
-                    DateTime? tDate = null;
-                    return tDate;
+                    return null;
                 }
             }
             set
@@ -1380,8 +1376,7 @@ namespace dorsato.ToolBox
                     if (_exludedTypes.Any(i => i == subObj?.GetType().FullName))
                         continue;
 
-                    var subObjName = name;
-                    bag.Add(subObjName, null,subObj, true,
+                    bag.Add(name, null,subObj, true,
                             parent, false, nestLevel, subObj?.GetType(), propIsReadOnly );
                 }
 
