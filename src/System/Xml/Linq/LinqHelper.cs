@@ -111,7 +111,7 @@ namespace System.Reflection
         {
             // For a derived type, the key and value types are read from its direct base type. The
             // result is [key, value], or null when neither test matches.
-            Type dictionaryType = type.IsDictionary() ? type : (type.IsDictionaryBased() ? dictionaryType = type.BaseType : null);
+            Type dictionaryType = type.IsDictionary() ? type : (type.IsDictionaryBased() ? type.BaseType : null);
             {
                 if (dictionaryType == null)
                 {
@@ -140,16 +140,16 @@ namespace System.Reflection
         public static Type ListItemType(this Type type)
         {
             // As with dictionaries, a derived type takes its item type from its direct base type.
-            Type collectionType = type.IsList() ? type : (type.IsListBased() ? collectionType = type.BaseType : null);
+            Type collectionType = type.IsList() ? type : (type.IsListBased() ? type.BaseType : null);
             {
                 if (collectionType == null)
                 {
                     return null;
                 }
-                Type[] dictArgs = collectionType.GetGenericArguments();
-                if (dictArgs != null && dictArgs.Count() == 1)
+                Type[] listArgs = collectionType.GetGenericArguments();
+                if (listArgs != null && listArgs.Count() == 1)
                 {
-                    Type itemType = dictArgs[0];
+                    Type itemType = listArgs[0];
                     return itemType;
                 }
                 return null;
@@ -158,24 +158,22 @@ namespace System.Reflection
 
         public static Type ArrayItemType(this Type type)
         {
-            Type result = null;
             if (type == null)
             {
-                return result;
+                return null;
             }
             if (!type.IsArray())
             {
-                return result;
+                return null;
             }
             return type.GetElementType();
         }
 
         public static Type ListOrArrayItemType(this Type type)
         {
-            Type result = null;
             if (type == null)
             {
-                return result;
+                return null;
             }
             // Lists are checked before arrays.
             if (type.IsList() || type.IsListBased())
